@@ -149,7 +149,7 @@ namespace EventRental
         public int LastSlot => IsPickup ? System.Math.Min(554, RequestedMinute - 1)
                                         : RequestedMinute - DriveMinutes - SetupMinutes;
         public bool Billable => Stage == Stage.Returned ||
-            ((IsPickup || Production == ProductionStep.Showroom) &&
+            ((IsPickup || Production == ProductionStep.Complete) &&
              (Stage == Stage.Away || Stage == Stage.Inspection));
         public int QuotedDeposit => IsPickup
             ? Kit[0] * 50 + Kit[1] * 30 + Kit[2] * 40 : 0;

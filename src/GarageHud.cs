@@ -242,7 +242,7 @@ namespace EventRental
         {
             Color tint = enabled && primary ? Ink : enabled ? Cream : new Color(0.7f, 0.76f, 0.76f);
             Round(x + 1, y + 2, width - 2, height, new(0, 0.035f, 0.045f, 0.22f), Mathf.Min(22, height / 2));
-            Surface(x, y, width, height, !enabled ? GarageGlass.Finish.Disabled : primary ? GarageGlass.Finish.Mint : GarageGlass.Finish.Control);
+            Surface(x, y, width, height, !enabled ? GarageGlass.Finish.Muted : primary ? GarageGlass.Finish.Mint : GarageGlass.Finish.Control);
             if (icon.HasValue)
             {
                 float size = label == "" ? 19 : 16;
@@ -798,7 +798,7 @@ namespace EventRental
 
             float hintWidth = Mathf.Min(w - 117, 335);
             Surface(10, 65, hintWidth, 30, GarageGlass.Finish.Panel);
-            Icon(stop == 10 ? GarageGlass.Glyph.Handover : GarageGlass.Glyph.Arrow, 21, 73, 14, Gold);
+            Icon(stop == 10 ? GarageGlass.Glyph.Return : GarageGlass.Glyph.Arrow, 21, 73, 14, Gold);
             Text(hint, 41, 65, hintWidth - 40, 30, 12, Cream, true);
             targets.Add(new() { rect = new(10, 64, hintWidth, 35), invoke = OpenAgenda });
 
@@ -883,8 +883,8 @@ namespace EventRental
             float tip = Mathf.Clamp(p.x, bubble.x + 14, bubble.xMax - 14);
             glass.SpeechTip(new Rect(tip - 7, below ? bubble.y - 8 : bubble.yMax - 1, 14, 9), below);
             Surface(bubble.x, bubble.y, bubble.width, bubble.height, GarageGlass.Finish.Panel);
-            GarageGlass.Glyph glyph = g.Near == WorkSpot.Pickup ? GarageGlass.Glyph.Handover : g.Near == WorkSpot.RepairBench ? GarageGlass.Glyph.Tool :
-                g.Near == WorkSpot.PlanningTable ? GarageGlass.Glyph.Calendar : GarageGlass.Glyph.Arrow;
+            GarageGlass.Glyph glyph = g.Near == WorkSpot.Pickup ? GarageGlass.Glyph.Return : g.Near == WorkSpot.RepairBench ? GarageGlass.Glyph.Tool :
+                g.Near == WorkSpot.PlanningTable ? GarageGlass.Glyph.Book : GarageGlass.Glyph.Arrow;
             Icon(glyph, bubble.x + 8, bubble.y + 9, 13, Gold);
             GUI.Label(new Rect(bubble.x + 24, bubble.y, bubble.width - 29, 31), zoneLabel, zoneText);
             targets.Add(new()
@@ -905,7 +905,7 @@ namespace EventRental
             // Indexed by (int)g.Panel, so the order must follow the ShiftPanel values. Empty
             // entries are panels drawn elsewhere.
             string[] titles = { "", "Gereedschapsbord", "Seizoensoverzicht", "Dag afsluiten", "Seizoensuitslag", "Nieuw seizoen", "Retourcontrole", "", "Showregie", "Mijn bierviltje", "Kantoor", "Keuken" };
-            GarageGlass.Glyph glyph = g.Panel == ShiftPanel.Inspection ? GarageGlass.Glyph.Handover : g.Panel == ShiftPanel.Repairs ? GarageGlass.Glyph.Tool : GarageGlass.Glyph.Calendar;
+            GarageGlass.Glyph glyph = g.Panel == ShiftPanel.Inspection ? GarageGlass.Glyph.Return : g.Panel == ShiftPanel.Repairs ? GarageGlass.Glyph.Tool : GarageGlass.Glyph.Book;
             Surface(left + 13, top + 11, 40, 40, GarageGlass.Finish.Mint);
             Icon(glyph, left + 22, top + 20, 22, Ink);
             Text("KADEVERHUUR  /  DAG " + s.Day.ToString("00"), left + 65, top + 8, width - 170, 17, 10, Mint, true);
@@ -935,7 +935,7 @@ namespace EventRental
                     "Bekijk het bouwplan in je thuiskantoor. Je hebt 2 afgeronde klussen en € 850 nodig.", l + 14, top + 99, inner - 28, 44, 14, Cream);
                 Booking next = s.NextReturn();
                 Surface(l, top + 155, inner, 83, GarageGlass.Finish.Inset);
-                Icon(next != null ? GarageGlass.Glyph.Handover : GarageGlass.Glyph.Sun, l + 14, top + 170, 17, Mint);
+                Icon(next != null ? GarageGlass.Glyph.Return : GarageGlass.Glyph.Sun, l + 14, top + 170, 17, Mint);
                 Text(next != null ? "Retour aan de balie" : "Planning", l + 40, top + 164, inner - 50, 27, 15, Mint, true);
                 Text(next != null ? next.Client + " · " + next.Vehicle + " · " + (next.Stage == Stage.Inspection ? "controle in uitvoering" : Season.ClockText(s.ReturnAppointment(next))) :
                     "Spoedritten vanaf dag 2. Voor Festival Kade heb je 65 reputatie, 4 PA, 4 LED en 2 podiumdelen nodig.", l + 14, top + 191, inner - 28, 40, 14, Cream);

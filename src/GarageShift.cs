@@ -345,7 +345,7 @@ namespace EventRental
         {
             // Only one opening call, on day 1, for a delivery request. It starts from Update
             // rather than here.
-            if (State.Day == 1 && !State.OpeningCallMade && job.Stage == Stage.Requested && !job.IsPickup)
+            if (State.Day == 1 && !State.OpeningCallMade && job.Stage == Stage.Offer && !job.IsPickup)
                 draftForCall = job;
         }
 
@@ -442,7 +442,7 @@ namespace EventRental
         {
             if (atVenue) return null;
             if (State.Eating) return "Lunch in de keuken";
-            if (State.HandTask != HomeTask.None) return "Werk bekijken";
+            if (State.HandTask != CareKind.None) return "Werk bekijken";
             switch (Near)
             {
                 case WorkSpot.PlanningTable: return "Bekijk het bierviltje";
@@ -467,7 +467,7 @@ namespace EventRental
         {
             if (atVenue) return false;
             if (State.Eating) { Show(ShiftPanel.Kitchen); return true; }
-            if (State.HandTask != HomeTask.None || Near == WorkSpot.RepairBench)
+            if (State.HandTask != CareKind.None || Near == WorkSpot.RepairBench)
             { Show(ShiftPanel.Repairs); return true; }
             if (Near == WorkSpot.PlanningTable) { hud.OpenAgenda(); return true; }
             if (Near == WorkSpot.HomeOffice) { Show(ShiftPanel.Office); return true; }
@@ -664,7 +664,7 @@ namespace EventRental
             // The camera offset is taken from the scene before anything moves. It is reused for
             // every follow and teleport.
             cameraArm = overview.transform.position - spawn;
-            Panel = State.Finished ? ShiftPanel.Results : ShiftPanel.Street;
+            Panel = State.Finished ? ShiftPanel.Result : ShiftPanel.Street;
             if (pickup) { pickup.ResetBay(); UpdateBay(0, true); }
             SyncProduction();
             RefreshDepot();
@@ -728,7 +728,7 @@ namespace EventRental
             if (starterGarage) starterGarage.SetActive(!State.HasWarehouse);
             if (deepGarage) deepGarage.SetActive(State.HasWarehouse);
             var job = State.ActiveProduction;
-            cargo.gameObject.SetActive(State.HandItem > 0 && State.HandTask == HomeTask.None
+            cargo.gameObject.SetActive(State.HandItem > 0 && State.HandTask == CareKind.None
                 || Carry >= 0 || job != null && job.ReturnInHand);
             if (cartFrame) cartFrame.SetActive(State.HasCart);
             if (extraCase) extraCase.SetActive(Pieces > 1);
@@ -982,7 +982,7 @@ namespace EventRental
             if (pickup) pickup.ResetBay();
             van.SetPositionAndRotation(vanPark, vanFacing);
             Save();
-            Show(State.Finished ? ShiftPanel.Results : ShiftPanel.Street);
+            Show(State.Finished ? ShiftPanel.Result : ShiftPanel.Street);
             // Sums the invoices marked as paid on the new day.
             int received = State.Jobs.Where(j => j.PaidDay == State.Day).Sum(j => j.InvoiceAmount);
             Booking next = State.NextReturn();
@@ -1026,7 +1026,7 @@ namespace EventRental
             if (State.Finished || State.Day != day) { StartMorning(); return; }
             if (heldBefore > 0 && State.HandItem == 0)
             { Save(); Tell(Season.Items[heldBefore - 1] + " klaar en terug in de voorraad."); }
-            if (reply != null && reply.Stage == Stage.Requested)
+            if (reply != null && reply.Stage == Stage.Offer)
             {
                 Save();
                 Tell((reply.ByMail ? "Mail · " : "Terugbelbericht · ") + reply.Client
@@ -1235,7 +1235,7 @@ namespace EventRental
             // walking.
             var world = Vector3.ProjectOnPlane(overview.transform.forward, Vector3.up).normalized * move.y
                       + overview.transform.right * move.x;
-            if (State.Eating || State.HandTask != HomeTask.None) world = Vector3.zero;
+            if (State.Eating || State.HandTask != CareKind.None) world = Vector3.zero;
             // Walking is slower while carrying. The constant downward part keeps the controller
             // pressed to the ground.
             walker.Move((world * (Carry >= 0 || State.HandItem > 0 ? 3.25f : 4.35f) + Vector3.down * 3f) * dt);

@@ -38,7 +38,7 @@ namespace EventRental
                 // item and none negative. Anything else counts as no save.
                 if(s.Version!=1||s.Day<1||s.Day>14||s.Stock==null||s.Stock.Length!=3
                    ||s.Broken==null||s.Broken.Length!=3||s.Jobs==null||s.Journal==null
-                   ||Array.Exists(s.Jobs,j=>j==null||j.Kit==null||j.Kit.Length!=3||
+                   ||s.Jobs.Exists(j=>j==null||j.Kit==null||j.Kit.Length!=3||
                        !Array.Exists(j.Kit,q=>q>0)||
                        Array.Exists(j.Kit,q=>q<0)||j.Loaded==null||j.Loaded.Length!=3||
                        string.IsNullOrEmpty(j.Client)||string.IsNullOrEmpty(j.Title)))return null;
