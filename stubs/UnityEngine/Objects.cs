@@ -329,8 +329,6 @@ namespace UnityEngine
                     if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null) m.Invoke(null, null);
         }
 
-        /// <summary>Wakes a component that was added while its object was held back, as a scene load does.</summary>
-        public static void Awaken(Component c) { if (c.gameObject.activeInHierarchy) Wake(c); }
 
         /// <summary>
         /// One frame: Start for new scripts, Update, coroutines, LateUpdate, then OnGUI once for
