@@ -17,6 +17,8 @@ public abstract class Game : IDisposable
     protected void Restart(string mode) { Host.Quit(); Host = new Host(mode); }
     protected bool Shows(string text) => Host.Shows(text);
     protected void Click(string label) { if (!Host.Click(label)) throw new Exception("not on screen: " + label + "\n" + string.Join("\n", Host.Screen().Select(l => l.Text))); }
+    protected DrawnLabel Label(string text, int index = 0) => Host.Screen().Where(l => l.Text == text).ElementAt(index);
+    protected void Click(string label, int index) { var l = Label(label, index); Host.Click(l.Rect.center.x, l.Rect.center.y); }
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
     public void Dispose()
     {

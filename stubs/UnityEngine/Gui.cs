@@ -42,7 +42,7 @@ namespace UnityEngine
         }
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus)
         {
-            if (!string.IsNullOrEmpty(content.text)) GUI.Record(position, content.text);
+            if (!string.IsNullOrEmpty(content.text)) GUI.Record(position, content.text, this);
         }
     }
 
@@ -51,6 +51,7 @@ namespace UnityEngine
     {
         public string Text;
         public Rect Rect;
+        public Color Color;
     }
 
     public static class GUI
@@ -61,7 +62,7 @@ namespace UnityEngine
         /// <summary>The labels of the last repaint, in the order they were drawn.</summary>
         public static IReadOnlyList<DrawnLabel> Drawn => drawn.ToArray();
         internal static void BeginRepaint() => drawn.Clear();
-        internal static void Record(Rect r, string text)
+        internal static void Record(Rect r, string text, GUIStyle style)
         {
             if (Event.current == null || Event.current.type != EventType.Repaint || string.IsNullOrEmpty(text)) return;
             // The rectangle's corners go through the matrix; the label covers their bounding box.
@@ -71,10 +72,10 @@ namespace UnityEngine
                 var p = matrix.MultiplyPoint3x4(corner);
                 minX = Math.Min(minX, p.x); minY = Math.Min(minY, p.y); maxX = Math.Max(maxX, p.x); maxY = Math.Max(maxY, p.y);
             }
-            drawn.Add(new DrawnLabel { Text = text, Rect = new Rect(minX, minY, maxX - minX, maxY - minY) });
+            drawn.Add(new DrawnLabel { Text = text, Rect = new Rect(minX, minY, maxX - minX, maxY - minY), Color = style.normal.textColor });
         }
-        public static void Label(Rect position, string text, GUIStyle style) => Record(position, text);
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Record(position, content.text);
+        public static void Label(Rect position, string text, GUIStyle style) => Record(position, text, style);
+        public static void Label(Rect position, GUIContent content, GUIStyle style) => Record(position, content.text, style);
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect, Color color, float borderWidth, float borderRadius) { }
