@@ -207,10 +207,19 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip shot) => isPlaying = shot;
     }
 
-    /// <summary>Move adds the motion to the position; there are no colliders to stop it.</summary>
+    /// <summary>
+    /// Move adds the motion to the position. The only thing it collides with is the flat ground at
+    /// height 0 that a scene's floor gives, so a downward push keeps it standing.
+    /// </summary>
     public class CharacterController : Behaviour
     {
-        public void Move(Vector3 motion) { if (enabled) transform.position += motion; }
+        public void Move(Vector3 motion)
+        {
+            if (!enabled) return;
+            var p = transform.position + motion;
+            if (p.y < 0 && motion.y < 0) p.y = Mathf.Max(0, transform.position.y);
+            transform.position = p;
+        }
     }
 
     public abstract class Texture : Object
