@@ -49,7 +49,14 @@ public abstract class Game : IDisposable
         for (int i = (int)(seconds * 45); i > 0 && !done(); i--) Host.Frame();
         return done();
     }
-    protected void Phone(string app = null) { Host.Click(1210, 70); if (app != null) Click(app); }
+    protected void Phone(string app = null) { Host.Frame(); Host.Click(1210, 70); if (app != null) Click(app); }
+
+    /// <summary>Clicks the phone pager's next arrow, drawn 30 phone units right of its "N / M" label.</summary>
+    protected void NextPage()
+    {
+        var pager = Host.Screen().Last(l => System.Text.RegularExpressions.Regex.IsMatch(l.Text, @"^\d+ / \d+$"));
+        Host.Click(pager.Rect.xMax + 47, pager.Rect.center.y);
+    }
 
     public void Dispose()
     {

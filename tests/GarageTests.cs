@@ -114,13 +114,13 @@ public class GarageTests : Game
         Assert.True(Shows("Noor de Wit betaalt € 85 incl. borg."), Dump());
     }
 
-    /// <summary>The concert quoted on paper, accepted, booked on the coaster for 09:00 on day 2, and day 2 begun.</summary>
-    Booking ConcertDayTwo()
+    /// <summary>The concert quoted on paper, accepted, booked on the coaster for 09:00 on its day, and that day begun.</summary>
+    Booking ConcertOnItsDay()
     {
         Assert.True(S.PaperQuote(Concert));
         S.AdvanceTime(5);
         G.Book(Concert, 60, true);
-        G.NextDay();
+        while (S.Day < Concert.WorkDay) G.NextDay();
         Assert.Equal(ProductionStep.Loading, Concert.Production);
         return Concert;
     }
@@ -146,7 +146,7 @@ public class GarageTests : Game
     public void G5_G6_LoadTheVanDriveSetUpPlayStrikeAndUnload()
     {
         Enter();
-        var job = ConcertDayTwo();
+        var job = ConcertOnItsDay();
         foreach (var (x, item) in new[] { (-4f, 0), (-4f, 0), (0f, 1) })
         {
             Go(x, 4); Use(); Assert.Equal(item, G.Carry);
@@ -217,5 +217,277 @@ public class GarageTests : Game
         Click("Verreken € 24");
         Assert.Equal((Stage.Returned, cash + 24, 1), (noor.Stage, S.Cash, S.Broken[1]));
         Assert.Equal(ShiftPanel.Street, G.Panel);
+    }
+
+    /// <summary>A pickup through the game's calls: quoted on paper, accepted, booked, loaded, sealed and handed over.</summary>
+    void HandOver(Booking b)
+    {
+        if (b.Stage == Stage.Offer) { Assert.True(S.PaperQuote(b)); S.AdvanceTime(6); G.Book(b, S.FirstSlotForOffer(b), true); }
+        for (int i = 0; i < 3; i++) while (b.Loaded[i] < b.Kit[i]) Assert.True(S.Unload(b, i, 1));
+        Assert.True(S.Work(b));
+        if (S.WorkMinutes < b.PickupMinute) S.AdvanceTime((b.PickupMinute - S.WorkMinutes) / 2.5f + .01f);
+        Assert.True(S.Work(b));
+    }
+
+    /// <summary>The pickup's return on its due day: received, tested, sorted and the deposit refunded.</summary>
+    void TakeBack(Booking b)
+    {
+        while (S.Day < b.Due) G.NextDay();
+        if (S.WorkMinutes < S.ReturnAppointment(b)) S.AdvanceTime((S.ReturnAppointment(b) - S.WorkMinutes) / 2.5f + .01f);
+        Assert.True(S.ReceiveReturn(b));
+        while (b.InspectionItem >= 0) Assert.True(S.Examine(b) && S.SortReturn(b, S.HasDamage(b)));
+        if (b.AwaitingRefund) Assert.True(S.SettleDeposit(b, false));
+        Assert.Equal(Stage.Returned, b.Stage);
+    }
+
+    [Fact]
+    public void G8_RentalSoftwareLicencePlanningInvoicesAndAutomation()
+    {
+        Enter();
+        G.NextDay();
+        Phone("Verhuur"); Click("Opdrachten"); Click("Afhalen");
+        Assert.True(Shows("Café De Lijn"), Dump());
+        Click("Bezorgen");
+        Click("Terug"); Click("Pakket en licentie"); Click("Pakket kopen · € 260");
+        Assert.True(S.Licensed && S.RenewLicense);
+        var business = S.Jobs.First(j => j.IsPickup && j.IsBusiness && j.Created == S.Day);
+        Click("Offertes");
+        for (int page = 0; page < 9 && !Shows(business.Title); page++) NextPage();
+        Click("Offerte versturen");
+        Assert.Equal(S.Day, business.QuoteDay);
+        Assert.True(Until(() => business.Reply == QuoteReply.Accepted, 10));
+        Click("Terug"); Click("Planning");
+        Assert.True(Shows(business.Title), Dump());
+        Click("Boeking bevestigen");
+        Assert.Equal(Stage.Booked, business.Stage);
+        HandOver(business);
+        Phone("Verhuur"); Click("Facturen"); Click("Conceptfactuur maken"); Click("Factuur versturen");
+        Assert.Equal(S.Day + 2, business.PaymentDueDay);
+        int cash = S.Cash;
+        G.NextDay();
+        Assert.True(S.Licensed);
+        Assert.Equal(cash - S.Overhead - Season.LicensePrice, S.Cash);
+        G.NextDay();
+        Assert.True(business.Paid);
+        Phone("Verhuur"); Click("Licentie en consultancy"); Click("Consultancy inkopen · € 180");
+        Assert.True(S.AutoDocuments);
+        Assert.All(S.Jobs.Where(j => j.Stage == Stage.Offer && !j.OpeningPickup && j.Created == S.Day), j => Assert.True(j.QuoteDay > 0));
+        Click("Automatisering · aan");
+        Assert.False(S.AutoDocuments);
+    }
+
+    [Fact]
+    public void G9_G10_StockSpecialtyGearAndTheBank()
+    {
+        Enter();
+        Phone("Verhuur"); Click("Voorraad en inkoop"); Click("+1  € 310");
+        Assert.Equal(3, S.Stock[0]);
+        Click("Specialistisch materieel");
+        Assert.True(Shows("Vanaf 1 afgeronde klussen") && Shows("Magazijnkar · uitbouw nodig") == false, Dump());
+        Click("Vanaf 1 afgeronde klussen");
+        Assert.False(S.OwnsSpecialty(0));
+        Phone("Bank");
+        Assert.True(Shows("Kredietlimiet € 0 · 50% van je ontvangen huuromzet (€ 0)."), Dump());
+        var noor = AgreeNoor(); HandOver(noor); TakeBack(noor); // € 55 rent: credit € 27
+        Phone("Verhuur"); Click("Voorraad en inkoop"); Click("Specialistisch materieel"); Click("Kopen · € 260");
+        Assert.True(S.OwnsSpecialty(0));
+        Assert.Contains(S.Jobs, j => j.Specialty == 1 && j.Stage == Stage.Offer);
+        Click("Terug naar basisvoorraad");
+        Assert.True(Shows("Magazijnkar · uitbouw nodig"), Dump());
+        Phone("Bank"); Click("Leen € 27");
+        Assert.Equal(27, S.Loan);
+        int cash = S.Cash;
+        G.NextDay();
+        Assert.Equal(cash - S.Overhead - 1, S.Cash); // 2 % interest, rounded up
+        Phone("Bank"); Click("Los € 27 af");
+        Assert.Equal(0, S.Loan);
+    }
+
+    [Fact]
+    public void G11_VehiclesAndStaff()
+    {
+        Enter();
+        Phone(); Click("Bedrijf");
+        Assert.True(Shows("Eigen auto") && Shows("In gebruik"), Dump());
+        NextPage(); Click("Koop · € 520");
+        Assert.Equal((3, 1), (S.FleetMask, S.SelectedVehicle));
+        Click("Personeel");
+        Assert.True(Shows("Rond je eerste klus af om personeel te boeken."), Dump());
+        var noor = AgreeNoor(); HandOver(noor);
+        var job = ConcertOnItsDay();
+        TakeBack(noor);
+        Phone(); Click("Bedrijf"); Click("Personeel"); Click("Per productie · € 85");
+        Assert.Equal(1, job.Freelancers);
+        NextPage(); Click("In dienst · € 90 + € 30/dag");
+        Assert.Equal(2, S.Employees);
+    }
+
+    [Fact]
+    public void G12_SettingsAndHelp()
+    {
+        Enter();
+        Phone("Instellingen");
+        Click("Tijd pauzeren"); Assert.True(S.ClockPaused);
+        Click("Tijd hervatten"); Assert.False(S.ClockPaused);
+        Click("Spelsnelheid · 1×"); Assert.Equal(3, S.ClockRate);
+        Click("Markering · aan"); Assert.True(S.HideGuide);
+        Click("Terrein · speler volgen"); Assert.True(G.OverviewMode);
+        Assert.True(Shows("Offline dienst · personeel nodig") && !Shows("Schermstand"));
+        Click("Help");
+        Assert.True(Shows("Je eerste productie"));
+        NextPage();
+        Assert.True(Shows("Klanten en retouren"));
+        Host.Quit();
+        Host = new Host("garage", RuntimePlatform.Android);
+        Host.Key(KeyCode.Return);
+        Phone("Instellingen"); Click("Schermstand · Automatisch");
+        Assert.Equal(ScreenOrientation.Portrait, UnityEngine.Screen.orientation);
+        Assert.True(Shows("Schermstand · Staand"), Dump());
+    }
+
+    [Fact]
+    public void G13_ToolBoardRepairCareAndCableWork()
+    {
+        Enter();
+        var noor = AgreeNoor(); HandOver(noor);
+        S.Seed = Enumerable.Range(0, 99).First(seed => { S.Seed = seed; return S.HasDamage(noor); });
+        TakeBack(noor);
+        Go(6.5f, 1.5f); Use();
+        Click("Herstel € 24");
+        Assert.Equal((0, 1), (S.Broken[1], S.Crew));
+        Host.Key(KeyCode.Escape);
+        Go(-4, 4); Use();
+        Assert.Equal(1, S.HandItem);
+        Go(6.5f, 1.5f); Use(); Click("Schoonmaken · 10 min");
+        Assert.Equal(CareKind.Cleaning, S.HandTask);
+        Assert.True(Until(() => S.HandItem == 0, 10));
+        Assert.Equal(1, S.CareDone[0]);
+        while (S.Buy(1)) { }
+        for (int day = 0; day < 5 && S.FreeCash >= 0; day++) G.NextDay();
+        Go(6.5f, 1.5f); Use();
+        int cash = S.Cash;
+        Click("Test 2 haspels voor de buurman · 20 min · +€ 75");
+        Assert.Equal(cash + 75, S.Cash);
+    }
+
+    [Fact]
+    public void G13_G9_LunchExpandTheGarageAndTheCart()
+    {
+        Enter();
+        var noor = AgreeNoor(); HandOver(noor); TakeBack(noor);
+        var second = S.Jobs.First(j => j.IsPickup && !j.IsBusiness && j.Created == S.Day);
+        HandOver(second); TakeBack(second);
+        S.AdvanceTime((Season.LunchStart - S.WorkMinutes) / 2.5f + .1f);
+        Go(10, 3.5f); Use(); Click("Mee lunchen");
+        Assert.True(S.Eating);
+        Assert.True(Until(() => !S.Eating));
+        Host.Key(KeyCode.Escape);
+        Go(10, -1); Use(); Click("Garage naar achteren uitbouwen");
+        Assert.True(S.HasWarehouse);
+        Host.Key(KeyCode.Escape);
+        Go(8, 7.5f);
+        Assert.True(Shows("Voorraad openen"), Dump());
+        Use(); Click("Magazijnkar · € 390");
+        Assert.True(S.HasCart);
+        var order = S.Jobs.First(j => j.IsPickup && j.IsBusiness && j.Created == S.Day);
+        Assert.True(S.PaperQuote(order)); S.AdvanceTime(6); G.Book(order, S.FirstSlotForOffer(order), true);
+        Assert.Equal(Stage.Booked, order.Stage);
+        Go(-5, 6.5f); Use();
+        Assert.Equal(System.Math.Min(2, order.Kit[0]), G.Pieces);
+    }
+
+    [Fact]
+    public void G14_CoasterRowsFollowMoveNoorAndOpenTheDocument()
+    {
+        Enter();
+        var noor = AgreeNoor();
+        Go(-4, 0); Use();
+        Assert.True(Shows("Mijn bierviltje"), Dump());
+        Click("Volg klus");
+        Assert.NotEqual(0, S.PinnedJob);
+        HandOver(noor);
+        Go(-4, 0); Use();
+        for (int page = 0; page < 9 && !Shows("Bel Noor · retour om 13:15"); page++) Click("›");
+        Click("Bel Noor · retour om 13:15");
+        Assert.Equal(315, noor.ReturnSlot);
+        Click("‹", 0);
+        for (int page = 0; page < 9 && !Shows("Open de offerte"); page++) Click("›");
+        Click("Open de offerte");
+        Assert.True(G.Panel == ShiftPanel.Phone && Shows("Offerte versturen"), Dump());
+        Host.Key(KeyCode.Escape); Host.Key(KeyCode.Escape); Host.Key(KeyCode.Escape); Host.Key(KeyCode.Escape);
+        var job = ConcertOnItsDay();
+        S.Cash = 30; // short of the € 42 trip: the coaster offers a fuel code
+        Go(-4, 0); Use();
+        Click("Vraag tankcode · € 42");
+        Assert.Equal(42, job.FuelCode);
+    }
+
+    [Fact]
+    public void G15_SeasonOverviewCloseTheDayResultAndRestart()
+    {
+        Enter();
+        Phone(); Click("Seizoen");
+        Assert.True(Shows("Van garagebox naar Festival Kade"), Dump());
+        Click("Dag afsluiten"); Click("Bevestigen");
+        Assert.Equal(2, S.Day);
+        Assert.True(Shows("Dag 2 · De garage is open."), Dump());
+        while (!S.Finished) G.NextDay();
+        Host.Frame();
+        Assert.True(Shows("Seizoen afgesloten") && Shows("Niet geleverd"), Dump());
+        Click("Nieuw seizoen"); Click("Opnieuw beginnen");
+        Assert.Equal((1, false), (S.Day, S.Finished));
+    }
+
+    [Fact]
+    public void G16_SavesWithABackupAndReloads()
+    {
+        Enter();
+        Phone("Instellingen"); Click("Tijd pauzeren");
+        Phone("Instellingen"); Click("Tijd hervatten");
+        Restart("garage");
+        var prefs = System.IO.Path.Combine(Data, "prefs.json");
+        Assert.Contains("Kadeverhuur.Garage.v1.previous", System.IO.File.ReadAllText(prefs));
+        Host.Key(KeyCode.Return); Host.Wait(13); // the autosave
+        int minute = (int)S.WorkMinutes;
+        Host.Quit();
+        var slots = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, string>>(System.IO.File.ReadAllText(prefs));
+        slots["Kadeverhuur.Garage.v1"] = "{kapot";
+        System.IO.File.WriteAllText(prefs, System.Text.Json.JsonSerializer.Serialize(slots));
+        Host = new Host("garage");
+        Assert.InRange((int)S.WorkMinutes, 1, minute);
+    }
+
+    [Fact]
+    public void G16_TheWindowsPlayerMovesTheDeskSaveIntoTheGarageSlotOnce()
+    {
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateDirectory(Config).FullName);
+        var folder = SeasonStore.WindowsDirectory();
+        using (var desk = new SeasonStore(folder)) { var season = desk.Load(); season.Cash = 999; desk.Save(season); }
+        Host = new Host("garage", RuntimePlatform.WindowsPlayer);
+        Assert.Equal(999, S.Cash);
+        Host.Key(KeyCode.Return); Phone("Verhuur"); Click("Voorraad en inkoop"); Click("+1  € 180");
+        Host.Quit();
+        Host = new Host("garage", RuntimePlatform.WindowsPlayer);
+        Assert.Equal(999 - 180, S.Cash);
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "Garage", "seizoen.xml")));
+    }
+
+    [Fact]
+    public void G16_StaffWorkAnOfflineShiftWhileTheGameIsAway()
+    {
+        Enter();
+        var noor = AgreeNoor(); HandOver(noor); TakeBack(noor);
+        Phone(); Click("Bedrijf"); Click("Personeel"); Click("In dienst · € 105 + € 35/dag");
+        Phone("Instellingen"); Click("Offline dienst vandaag · uit");
+        Assert.True(S.OfflineShift);
+        Host.Key(KeyCode.Escape); Host.Key(KeyCode.Escape);
+        float minute = S.WorkMinutes;
+        Host.Run("focus off", _ => { });
+        Assert.NotEqual(0, S.AwaySinceUtc);
+        Host.Run("sleep 2", _ => { });
+        Host.Run("focus on", _ => { });
+        Assert.True(S.WorkMinutes >= minute + 4, S.WorkMinutes + " " + minute);
+        Assert.StartsWith("Personeelsdienst", S.LastShiftReport);
+        Assert.True(Shows(S.LastShiftReport), Dump());
     }
 }
