@@ -15,7 +15,8 @@ public class DeskTests : Game
     public void D1_StartLoadsTheSaveOrItsBackupAndASecondCopySavesNothing()
     {
         Start("desk");
-        Assert.True(File.Exists(SaveFile));
+        Assert.Null(Find<GarageShift>());
+        Assert.True(File.Exists(SaveFile) && Shows("01 / 14"));
         Click("Boeking aannemen");
         Restart("desk");
         Assert.True(Shows("GEBOEKT"));

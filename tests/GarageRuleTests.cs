@@ -121,6 +121,12 @@ public class GarageRuleTests
         Assert.Equal((20, cash + 20, Stage.Returned), (b.DepositDeducted, s.Cash, b.Stage));
         s.EndDay();
         Assert.Equal(30, s.ReturnAppointment(a)); // overdue: expected at opening
+        Minutes(s, 30);
+        Assert.True(s.ReceiveReturn(a));
+        while (a.InspectionItem >= 0) { s.Examine(a); s.SortReturn(a, s.HasDamage(a)); }
+        cash = s.Cash;
+        Assert.True(s.SettleDeposit(a, false));
+        Assert.Equal((0, cash), (a.DepositDeducted, s.Cash));
     }
 
     [Fact]

@@ -53,7 +53,8 @@ public class GarageTests : Game
     public void G1_G2_PlayThenWalkToEverySpotAndUseIt()
     {
         Start("garage");
-        Assert.True(Shows("Versie 1.0.0"));
+        Assert.Null(Find<DepotGame>());
+        Assert.True(Shows("De garage is klaar.") && Shows("Versie 1.0.0"));
         Click("Spelen");
         Assert.True(Shows("DAG 01") && Shows("Maak je eerste offerte · Kadeconcert"), Dump());
         void At(float x, float z, WorkSpot spot, string prompt)
@@ -443,18 +444,21 @@ public class GarageTests : Game
     {
         Enter();
         Phone("Instellingen"); Click("Tijd pauzeren");
-        Phone("Instellingen"); Click("Tijd hervatten");
+        int minute = (int)S.WorkMinutes;
         Restart("garage");
+        Assert.True(S.ClockPaused);
+        Assert.Equal(minute, (int)S.WorkMinutes);
         var prefs = System.IO.Path.Combine(Data, "prefs.json");
         Assert.Contains("Kadeverhuur.Garage.v1.previous", System.IO.File.ReadAllText(prefs));
-        Host.Key(KeyCode.Return); Host.Wait(13); // the autosave
-        int minute = (int)S.WorkMinutes;
+        Host.Key(KeyCode.Return); Phone("Instellingen"); Click("Tijd hervatten");
+        Host.Key(KeyCode.Escape); Host.Key(KeyCode.Escape); Host.Wait(13); // the autosave
+        minute = (int)S.WorkMinutes;
         Host.Quit();
         var slots = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, string>>(System.IO.File.ReadAllText(prefs));
         slots["Kadeverhuur.Garage.v1"] = "{kapot";
         System.IO.File.WriteAllText(prefs, System.Text.Json.JsonSerializer.Serialize(slots));
         Host = new Host("garage");
-        Assert.InRange((int)S.WorkMinutes, 1, minute);
+        Assert.InRange((int)S.WorkMinutes, 1, minute - 1);
     }
 
     [Fact]
