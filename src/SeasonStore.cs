@@ -7,7 +7,7 @@ namespace EventRental
     {
         readonly XmlSerializer xml=new XmlSerializer(typeof(Season));
         readonly string path;FileStream lease;bool recovered;
-        public string Message{get;private set;}
+        public string Message{get;private set;}="";
         /// <summary>
         /// Without a lease Message explains why, and Save writes nothing.
         /// </summary>

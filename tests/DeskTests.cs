@@ -19,7 +19,7 @@ public class DeskTests : Game
         Assert.True(File.Exists(SaveFile) && Shows("01 / 14"));
         Click("Boeking aannemen");
         Restart("desk");
-        Assert.True(Shows("GEBOEKT"));
+        Assert.True(Shows("GEBOEKT") && Shows("Vaste lasten  € 65 / dag"));
         Click("Flightcases inpakken"); Click("+", 0); // a change that is saved, so .bak holds the booked season
         Host.Quit();
         File.WriteAllText(SaveFile, "<Season>");

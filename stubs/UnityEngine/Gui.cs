@@ -6,8 +6,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextClipping { Overflow, Clip }
+    public enum FontStyle { Normal, Bold }
+    public enum TextClipping { Clip = 1 }
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
     public class GUIContent
@@ -67,7 +67,7 @@ namespace UnityEngine
             if (Event.current == null || Event.current.type != EventType.Repaint || string.IsNullOrEmpty(text)) return;
             // The rectangle's corners go through the matrix; the label covers their bounding box.
             float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
-            foreach (var corner in new[] { new Vector3(r.xMin, r.yMin), new Vector3(r.xMax, r.yMin), new Vector3(r.xMin, r.yMax), new Vector3(r.xMax, r.yMax) })
+            foreach (var corner in new[] { new Vector3(r.x, r.y, 0), new Vector3(r.xMax, r.y, 0), new Vector3(r.x, r.yMax, 0), new Vector3(r.xMax, r.yMax, 0) })
             {
                 var p = matrix.MultiplyPoint3x4(corner);
                 minX = Math.Min(minX, p.x); minY = Math.Min(minY, p.y); maxX = Math.Max(maxX, p.x); maxY = Math.Max(maxY, p.y);
@@ -82,7 +82,7 @@ namespace UnityEngine
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, Repaint = 7, Used = 12 }
 
     public class Event
     {

@@ -146,14 +146,13 @@ namespace UnityEngine
         }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public Vector3 TransformPoint(Vector3 p) => position + rotation * p;
         public Vector3 InverseTransformPoint(Vector3 p) => Quaternion.Inverse(rotation) * (p - position);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { SolidColor = 2 }
 
     public class Camera : Behaviour
     {
@@ -182,10 +181,8 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         float[] samples = new float[0];
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = new float[lengthSamples * channels], channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = new float[lengthSamples * channels] };
         public bool SetData(float[] data, int offsetSamples)
         {
             Array.Copy(data, 0, samples, offsetSamples, Math.Min(data.Length, samples.Length - offsetSamples));
@@ -231,8 +228,8 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Clamp = 1 }
 
     public class Texture2D : Texture
     {
@@ -253,7 +250,6 @@ namespace UnityEngine
             }
         }
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public Color32 GetPixel32(int x, int y) => pixels[y * width + x];
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
