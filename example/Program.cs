@@ -7,5 +7,9 @@ var mode = args.Length > 0 ? args[0] : "desk";
 var host = new Host(mode, Array.IndexOf(args, "--windows") >= 0 ? RuntimePlatform.WindowsPlayer : RuntimePlatform.LinuxPlayer);
 string line;
 bool running = true;
-while (running && (line = Console.ReadLine()) != null) running = host.Run(line, Console.WriteLine);
+while (running && (line = Console.ReadLine()) != null)
+{
+    try { running = host.Run(line, Console.WriteLine); }
+    catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("? " + line); }
+}
 if (running) host.Quit();

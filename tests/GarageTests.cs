@@ -390,11 +390,12 @@ public class GarageTests : Game
         Assert.True(Shows("Voorraad openen"), Dump());
         Use(); Click("Magazijnkar · € 390");
         Assert.True(S.HasCart);
-        var order = S.Jobs.First(j => j.IsPickup && j.IsBusiness && j.Created == S.Day);
+        var order = S.Jobs.First(j => j.IsPickup && !j.IsBusiness && j.Created == S.Day); // day 3: a van load, two of a kind
         Assert.True(S.PaperQuote(order)); S.AdvanceTime(6); G.Book(order, S.FirstSlotForOffer(order), true);
         Assert.Equal(Stage.Booked, order.Stage);
         Go(-5, 6.5f); Use();
-        Assert.Equal(System.Math.Min(2, order.Kit[0]), G.Pieces);
+        Assert.Equal(2, G.Pieces);
+        Assert.True(Shows("Twee cases op de kar · naar het afhaalvak."), Dump());
     }
 
     [Fact]
