@@ -125,7 +125,7 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         internal IReadOnlyList<Transform> Children => children;
-        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public Transform parent => parentTransform;
         public void SetParent(Transform value, bool worldPositionStays)
         {
             Vector3 p = position; Quaternion r = rotation;
