@@ -14,6 +14,8 @@ public class GarageRuleTests
         s.Jobs.Add(b); return b;
     }
     static void Minutes(Season s, float minutes) => s.AdvanceTime(minutes / 2.5f);
+    /// <summary>Picks a seed whose hidden test result finds the booking's next piece damaged.</summary>
+    internal static void DamageNext(Season s, Booking b) => s.Seed = Enumerable.Range(0, 999).First(seed => { s.Seed = seed; return s.HasDamage(b); });
 
     [Fact]
     public void QuotesStayInStepsAndTheCustomerAnswersByBudget()
@@ -111,7 +113,7 @@ public class GarageRuleTests
         Assert.False(s.SortReturn(b, false)); // not tested yet
         Assert.True(s.Examine(b));
         Assert.False(s.SortReturn(b, !s.HasDamage(b)));
-        s.Seed = Enumerable.Range(0, 999).First(seed => { s.Seed = seed; return s.HasDamage(b); });
+        DamageNext(s, b);
         Assert.True(s.SortReturn(b, true));
         while (b.InspectionItem >= 0) { s.Examine(b); s.SortReturn(b, s.HasDamage(b)); }
         Assert.True(b.AwaitingRefund);

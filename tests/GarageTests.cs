@@ -200,8 +200,7 @@ public class GarageTests : Game
     {
         Enter();
         var noor = NoorAway();
-        // A season whose hidden test result finds this LED-spot damaged.
-        S.Seed = Enumerable.Range(0, 99).First(seed => { S.Seed = seed; return S.HasDamage(noor); });
+        GarageRuleTests.DamageNext(S, noor);
         G.NextDay();
         Go(-5.3f, -2.8f);
         Assert.True(Until(() => G.ReturnAtCounter == noor));
@@ -351,7 +350,7 @@ public class GarageTests : Game
     {
         Enter();
         var noor = AgreeNoor(); HandOver(noor);
-        S.Seed = Enumerable.Range(0, 99).First(seed => { S.Seed = seed; return S.HasDamage(noor); });
+        GarageRuleTests.DamageNext(S, noor);
         TakeBack(noor);
         Go(6.5f, 1.5f); Use();
         Click("Herstel € 24");

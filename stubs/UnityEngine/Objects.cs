@@ -315,13 +315,12 @@ namespace UnityEngine
             if (c.awoken || c.destroyed || !(c is MonoBehaviour)) return;
             c.awoken = true; Send(c, "Awake");
         }
-        static bool Send(Component c, string message, params object[] args)
+        static void Send(Component c, string message, params object[] args)
         {
             var m = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (m == null) return false;
+            if (m == null) return;
             try { m.Invoke(c, m.GetParameters().Length == 0 ? null : args); }
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-            return true;
         }
         static List<MonoBehaviour> Running() => live.OfType<MonoBehaviour>()
             .Where(b => !b.destroyed && b.enabled && b.awoken && b.gameObject.activeInHierarchy).ToList();
@@ -333,7 +332,6 @@ namespace UnityEngine
                 foreach (var m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null) m.Invoke(null, null);
         }
-
 
         /// <summary>
         /// One frame: Start for new scripts, Update, coroutines, LateUpdate, then OnGUI once for
