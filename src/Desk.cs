@@ -144,7 +144,7 @@ public sealed class Desk {
     private void Bookings() {
         Box(799, 91, 1, 612, Line);
         // Clamp page after the board shrinks, for example from 7 jobs (3 pages) to 5 (2 pages).
-        var board = Game.Board(); int pages = Math.Max(1, (board.Count + 2) / 3); page = Math.Min(page, pages - 1);
+        var board = Game.Board().Where(j => !j.IsPickup).ToList(); int pages = Math.Max(1, (board.Count + 2) / 3); page = Math.Min(page, pages - 1);
         // Keep the selected job if it is still on the board. Otherwise fall back to the first job
         // of the current page.
         var current = board.FirstOrDefault(j => j.Id == selected);

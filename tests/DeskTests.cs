@@ -82,9 +82,8 @@ public class DeskTests : Game
     public void D4_TheBoardPackingAndDispatchAndABlockedRequest()
     {
         Start("desk");
-        Click("›");
-        Assert.True(Shows("2 / 2") && Shows("Afhaalbalie   /   0 km"));
-        Click("‹"); Click("Tuinbruiloft");
+        Assert.False(Shows("Afhaalbalie") || Shows("1 / 2")); // the counter pickups stay off the desk board
+        Click("Tuinbruiloft");
         Assert.True(Shows("WERKBON 003   /   ATELIER BLOEM"));
         Click("Kadeconcert"); Click("Boeking aannemen"); Click("Flightcases inpakken");
         Click("+", 0); Click("−", 0);
@@ -100,6 +99,9 @@ public class DeskTests : Game
         Assert.True(Shows("Tekort: 1 × PA-speaker."));
         Click("Kadeconcert"); Click("Bus laten vertrekken");
         Assert.True(Shows("OP LOCATIE") && Shows("€ 1.408"));
+        for (int day = 1; day < 10; day++) CloseDay(); // from day 10 the headliner makes a fourth request
+        Click("›");
+        Assert.True(Shows("2 / 2") && Shows("WERKBON") && !Shows("Festival Kade") && !Shows("Afhaalbalie"));
     }
 
     [Fact]
