@@ -14,10 +14,12 @@ public sealed class Host
     static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
     float FrameTime => 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
 
-    /// <summary>Starts a mode: "desk" (an empty scene) or "garage" (the garage scene is built first).</summary>
+    /// <summary>Starts a mode: "desk" (an empty scene) or "garage" (the garage scene is built first), as the given player.</summary>
     public Host(string mode, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
     {
         Application.platform = platform;
+        // The Windows player always has LocalApplicationData; .NET gives an empty path while it is missing.
+        if (platform == RuntimePlatform.WindowsPlayer) Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
         if (mode == "garage") BuildGarage();
         else if (mode != "desk") throw new ArgumentException("mode is desk or garage");
         Player.RunStartupMethods(typeof(Desk).Assembly);
@@ -145,6 +147,8 @@ public sealed class Host
         camera.transform.localRotation = Quaternion.Euler(50, 0, 0);
         g.overview = camera.AddComponent<Camera>();
         g.overview.orthographicSize = 5.55f;
+        // The scene's default directional light is its sun.
+        RenderSettings.sun = Make("Zon", 0, 10, 0).AddComponent<Light>();
         g.interfaceFont = Font.CreateDynamicFontFromOSFont(new[] { "DejaVu Sans" }, 14);
         // The order FindSpot maps: tool board, the three shelves, dock, gate, planning table, home
         // office, kitchen.

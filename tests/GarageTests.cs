@@ -341,8 +341,11 @@ public class GarageTests : Game
         Host = new Host("garage", RuntimePlatform.Android);
         Host.Key(KeyCode.Return);
         Phone("Instellingen"); Click("Schermstand · Automatisch");
-        Assert.Equal(ScreenOrientation.Portrait, UnityEngine.Screen.orientation);
-        Assert.True(Shows("Schermstand · Staand"), Dump());
+        bool Upright() => UnityEngine.Screen.orientation == ScreenOrientation.Portrait && Host.Screen().All(l => l.Rect.xMax <= 800);
+        Assert.True(Shows("Schermstand · Staand") && Upright(), Dump());
+        Host.Quit();
+        Host = new Host("garage", RuntimePlatform.Android);
+        Assert.True(Upright() && Shows("Spelen"), Dump());
     }
 
     [Fact]

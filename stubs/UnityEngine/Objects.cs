@@ -362,13 +362,14 @@ namespace UnityEngine
             foreach (var b in live.OfType<MonoBehaviour>().Where(b => !b.destroyed && b.awoken).ToList()) Send(b, message, args);
         }
 
-        /// <summary>Quits: OnApplicationQuit, then every object is destroyed, so saves and locks are released.</summary>
+        /// <summary>Quits: OnApplicationQuit, then every object is destroyed, so saves and locks are released; the next start holds the device as it starts.</summary>
         public static void Quit()
         {
             Broadcast("OnApplicationQuit");
             foreach (var go in live.Select(c => c.gameObject).Distinct().ToList()) Object.Destroy(go);
             live.Clear();
             PlayerPrefs.Forget();
+            Screen.orientation = ScreenOrientation.LandscapeLeft;
         }
     }
 }
