@@ -1391,6 +1391,7 @@ namespace EventRental
         void OnDestroy()
         {
             if (ringtone && ringtone.clip) Destroy(ringtone.clip);
+            if (liveMusic && liveMusic.clip) Destroy(liveMusic.clip);
             if (desktopStore != null) desktopStore.Dispose();
             if (hud != null) hud.Dispose();
         }
