@@ -1545,9 +1545,9 @@ namespace EventRental
                 !opening ? "De afhaalbalie sluit zo." :
                 "Ik kan om " + Season.ClockText(first) + " met de auto komen. Eén LED-spot voor de buurtborrel. € 55 huur en € 30 borg?";
             Text(g.CallAnswered ? copy : "Buurtborrel · iemand uit de straat belt je tijdens het offreren.", x + 18, y + 61, pw - 36, 54, 15, Cream);
-            float h2 = (pw - 44) / 2;
-            Button("Later", x + 16, y + 120, h2, 39, () => g.FinishOpeningCall(false), true);
-            Button(g.CallAnswered ? "Afhalen afspreken" : "Opnemen", x + 28 + h2, y + 120, h2, 39,
+            float half = (pw - 44) / 2;
+            Button("Later", x + 16, y + 120, half, 39, () => g.FinishOpeningCall(false), true);
+            Button(g.CallAnswered ? "Afhalen afspreken" : "Opnemen", x + 28 + half, y + 120, half, 39,
                 () => { if (g.CallAnswered) g.FinishOpeningCall(true); else g.AnswerOpeningCall(); }, !g.CallAnswered || opening && block == "", true);
         }
 
@@ -1721,14 +1721,14 @@ namespace EventRental
             bool wideLanding = w > h * 1.14f;
             float panelWidth = wideLanding ? Mathf.Clamp(w * 0.4f, 252f, 386f) : Mathf.Min(w - 28f, 416f);
             float availableHeight = h - 251f - 34f;
-            // The picture box is 3:2 landscape: imageHeight wide and imageWidth high.
-            float imageHeight = wideLanding ? Mathf.Min(w - panelWidth - 24f, 1.5f * h) : Mathf.Min(w - 12f, availableHeight * 1.5f);
-            float imageWidth = imageHeight / 1.5f;
-            float panelStartX = wideLanding ? (w - imageHeight - panelWidth - 10f) / 2f : (w - panelWidth) / 2f;
-            float topPanelY = wideLanding ? (h - 251f) / 2f : (h - imageWidth - 251f - 8f) / 2f + imageWidth + 8f;
-            var source = new Rect(wideLanding ? panelStartX + panelWidth + 10f : (w - imageHeight) / 2f,
-                wideLanding ? (h - imageWidth) / 2f : topPanelY - imageWidth - 8f, imageHeight, imageWidth);
-            if (titleWorkshop) GUI.DrawTexture(source, titleWorkshop, ScaleMode.ScaleToFit);
+            // The picture box is 3:2 landscape.
+            float imageWidth = wideLanding ? Mathf.Min(w - panelWidth - 24f, 1.5f * h) : Mathf.Min(w - 12f, availableHeight * 1.5f);
+            float imageHeight = imageWidth / 1.5f;
+            float panelStartX = wideLanding ? (w - imageWidth - panelWidth - 10f) / 2f : (w - panelWidth) / 2f;
+            float topPanelY = wideLanding ? (h - 251f) / 2f : (h - imageHeight - 251f - 8f) / 2f + imageHeight + 8f;
+            var picture = new Rect(wideLanding ? panelStartX + panelWidth + 10f : (w - imageWidth) / 2f,
+                wideLanding ? (h - imageHeight) / 2f : topPanelY - imageHeight - 8f, imageWidth, imageHeight);
+            if (titleWorkshop) GUI.DrawTexture(picture, titleWorkshop, ScaleMode.ScaleToFit);
             Round(panelStartX, topPanelY + 4, panelWidth, 251, new Color32(0x1f, 0x2c, 0x28, 53), 22);
             Round(panelStartX, topPanelY, panelWidth, 251, Ink, 22);
             Surface(panelStartX, topPanelY, panelWidth, 251, GarageGlass.Finish.Panel);
@@ -1780,8 +1780,8 @@ namespace EventRental
             float half = pw / 2;
             Tab("Wagenpark", px, py + 68, half, () => { teamPage = false; page = 0; Clear(); }, !teamPage);
             Tab("Personeel", px + half, py + 68, half, () => { teamPage = true; page = 0; Clear(); }, teamPage);
-            int suppliers = teamPage ? Season.RoleNames.Length : Season.Vehicles.Length;
-            page = Mathf.Clamp(page, 0, suppliers - 1);
+            int entries = teamPage ? Season.RoleNames.Length : Season.Vehicles.Length;
+            page = Mathf.Clamp(page, 0, entries - 1);
             int i = page;
             var production = S.ActiveProduction;
             Surface(px, py + 112, pw, 86, GarageGlass.Finish.Inset);
@@ -1811,7 +1811,7 @@ namespace EventRental
                 Act(selected ? "In gebruik" : bought ? "Zet op het laadvlak" : "Koop · " + Season.Money(Season.VehiclePrice[i]), 258,
                     () => Change(S.ChooseVehicle(i)), editable && !selected && production == null && (bought || S.CanSpend(Season.VehiclePrice[i])), true);
             }
-            Pager(suppliers, 319);
+            Pager(entries, 319);
         }
 
         // The road shows the player's lane, the route progress and the roadworks barrier.

@@ -94,9 +94,9 @@ namespace EventRental
         void UpdateProduction()
         {
             var job = State.ActiveProduction;
-            bool returning = job != null && job.Driving && Panel == ShiftPanel.Street && !suspended && hasFocus
+            bool steering = job != null && job.Driving && Panel == ShiftPanel.Street && !suspended && hasFocus
                 && !State.ClockPaused && !State.Staffed(job);
-            if (returning)
+            if (steering)
             {
                 if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.A)) SetLane(-1);
                 if (Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.D)) SetLane(1);
@@ -189,12 +189,12 @@ namespace EventRental
                 int item = job.Production == ProductionStep.Unloading ? job.ReturnItem : 0;
                 if (job.Production == ProductionStep.Loading)
                     while (item < 2 && job.Loaded[item] >= job.Kit[item]) item++;
-                var charge = stops[4].position + stops[4].right * .6f;
+                var dock = stops[4].position + stops[4].right * .6f;
                 var shelf = ShelfPoint(item).position;
                 // Shuttles between dock and shelf, one leg every 3 crew minutes. A packed order
                 // keeps them at the dock.
                 float phase = Mathf.PingPong(job.CrewMinutes / 3f, 1f);
-                target = job.Stage == Stage.Packed ? charge : Vector3.Lerp(charge, shelf, phase);
+                target = job.Stage == Stage.Packed ? dock : Vector3.Lerp(dock, shelf, phase);
             }
             target.y = .06f;
             var heading = target - crewActor.position;
@@ -452,14 +452,14 @@ namespace EventRental
             }
             // Shelf spots map to items 0–2. HandItem holds the item plus one, with 0 meaning
             // nothing is held.
-            int handled = (int)Near - 2;
+            int item = (int)Near - 2;
             if (State.HandItem > 0)
-                return handled == State.HandItem - 1 ? "Terugzetten in rek" : "";
+                return item == State.HandItem - 1 ? "Terugzetten in rek" : "";
             var blocking = Order;
             // Taking a loose item is only offered with no active production and no order in
             // progress. A kind with nothing free offers a look at the rack instead.
-            return handled >= 0 && handled < 3 && State.ActiveProduction == null && blocking == null
-                ? State.Free(handled) <= 0 ? "Rek bekijken" : Season.Items[handled] + " meenemen"
+            return item >= 0 && item < 3 && State.ActiveProduction == null && blocking == null
+                ? State.Free(item) <= 0 ? "Rek bekijken" : Season.Items[item] + " meenemen"
                 : null;
         }
 
@@ -528,37 +528,37 @@ namespace EventRental
             // x > 3 counts as inside. The waypoint is recomputed every frame from the current
             // position, so the worker passes the fixed corner points one by one instead of heading
             // straight for the target.
-            var wall = actor.position; var waypoint = target;
-            bool targetInside = target.x > 3f, wasInside = wall.x > 3f;
+            var position = actor.position; var waypoint = target;
+            bool targetInside = target.x > 3f, wasInside = position.x > 3f;
             if (targetInside)
             {
-                if (wall.x < 7.72f || wall.z < 0f)
+                if (position.x < 7.72f || position.z < 0f)
                 {
-                    if (wall.x < 1.25f && wall.z > .02f) waypoint = new Vector3(wall.x, 0f, -.65f);
-                    else if (wall.x < 7.72f) waypoint = new Vector3(8f, 0f, -.58f);
+                    if (position.x < 1.25f && position.z > .02f) waypoint = new Vector3(position.x, 0f, -.65f);
+                    else if (position.x < 7.72f) waypoint = new Vector3(8f, 0f, -.58f);
                     else waypoint = new Vector3(8f, 0f, .68f);
                 }
-                else if (target.z > 3f && wall.z < 3.19f) waypoint = new Vector3(8.72f, 0f, 3.33f);
+                else if (target.z > 3f && position.z < 3.19f) waypoint = new Vector3(8.72f, 0f, 3.33f);
             }
             else if (wasInside)
             {
-                if (wall.z > 3.06f && wall.x > 8.84f) waypoint = new Vector3(8.7f, 0f, 3.31f);
-                else if (wall.z > .7f) waypoint = new Vector3(8f, 0f, .42f);
-                else if (wall.z > -.5f) waypoint = new Vector3(8f, 0f, -.63f);
+                if (position.z > 3.06f && position.x > 8.84f) waypoint = new Vector3(8.7f, 0f, 3.31f);
+                else if (position.z > .7f) waypoint = new Vector3(8f, 0f, .42f);
+                else if (position.z > -.5f) waypoint = new Vector3(8f, 0f, -.63f);
                 else waypoint = new Vector3(-2.3f, 0f, -.62f);
             }
             else
             {
-                if (wall.z < 0f && wall.x > -.32f) waypoint = new Vector3(-2.3f, 0f, -.58f);
-                else if (wall.z > 4.9f && Mathf.Abs(wall.x - target.x) > .33f)
-                    waypoint = new Vector3(wall.x, 0f, 4.48f);
-                else if (target.z > 4.9f && Mathf.Abs(wall.x - target.x) > .33f)
+                if (position.z < 0f && position.x > -.32f) waypoint = new Vector3(-2.3f, 0f, -.58f);
+                else if (position.z > 4.9f && Mathf.Abs(position.x - target.x) > .33f)
+                    waypoint = new Vector3(position.x, 0f, 4.48f);
+                else if (target.z > 4.9f && Mathf.Abs(position.x - target.x) > .33f)
                     waypoint = new Vector3(target.x, 0f, 4.4f);
             }
             // Heights are flattened so the arrival test ignores the lowered height of -0.08 used
             // inside.
-            waypoint.y = wall.y = .085f;
-            var step = waypoint - wall;
+            waypoint.y = position.y = .085f;
+            var step = waypoint - position;
             // Within about 0.09 m the worker snaps to the target. Inside targets face 180° or 0°
             // depending on z and set the legs to -70°; outside targets face 85°.
             if (step.sqrMagnitude < .008f)
@@ -572,7 +572,7 @@ namespace EventRental
             }
             actor.rotation = Quaternion.LookRotation(step);
             // Moves 4.2 units per clock-scaled second.
-            actor.position = Vector3.MoveTowards(wall, waypoint, Time.deltaTime * State.ClockRate * 4.2f);
+            actor.position = Vector3.MoveTowards(position, waypoint, Time.deltaTime * State.ClockRate * 4.2f);
             // Only children named Been swing. The first swings in opposite phase to the rest.
             int leg = 0;
             foreach (Transform limb in actor)
@@ -741,9 +741,9 @@ namespace EventRental
             for (int i = 0; i < stockPegs.Length; i++) // only real spare cases stay in the racks
             {
                 int kind = i / perWall, peg = i % perWall;
-                var blocking = Order;
-                int removed = blocking != null && blocking.Stage == Stage.Booked
-                    ? blocking.Kit[kind] - blocking.Loaded[kind] : 0;
+                var order = Order;
+                int removed = order != null && order.Stage == Stage.Booked
+                    ? order.Kit[kind] - order.Loaded[kind] : 0;
                 // Example: with Free 3, a booked order with Kit 2 and Loaded 1 adds 1, and
                 // carrying one case of this kind subtracts 1, so 3 pegs show.
                 int shown = State.Free(kind) + removed - (Carry == kind ? Pieces : 0);
@@ -1325,7 +1325,7 @@ namespace EventRental
             // The overview fits the garage width. At aspect 0.5 without the warehouse the size is
             // 27; wide screens use the minimum of 8, or 9.4 with the warehouse.
             float widthSize = (State.HasWarehouse ? 15f : 13.5f) / Mathf.Max(.35f, aspect);
-            float portrait = Mathf.Max(State.HasWarehouse ? 9.4f : 8f, widthSize);
+            float overviewSize = Mathf.Max(State.HasWarehouse ? 9.4f : 8f, widthSize);
             // The close view is at least 5.55. A portrait aspect of 0.5 gives 9.5.
             float readable = Mathf.Max(5.55f, 4.75f / Mathf.Max(.48f, aspect));
             Vector3 target = atVenue && venue ? venue.position + Vector3.up
@@ -1335,7 +1335,7 @@ namespace EventRental
             // Exponential easing at rate 6, independent of frame rate.
             float easing = 1f - Mathf.Exp(-6f * Time.deltaTime);
             overview.orthographicSize = Mathf.Lerp(overview.orthographicSize,
-                OverviewMode ? portrait : readable, easing);
+                OverviewMode ? overviewSize : readable, easing);
             overview.transform.position = Vector3.Lerp(overview.transform.position, position, easing);
         }
 

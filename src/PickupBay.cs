@@ -135,9 +135,9 @@ namespace EventRental
             {
                 // The returning customer carries the case; before that it rides on the trailer.
                 bool carrying=effective>0&&effective<=5;
-                bool storedDuringChain=effective>5&&DisplayedVehicle==CollectionVehicle.Aanhanger;
-                returnCase.SetActive(carrying||storedDuringChain);
-                if(carrying||storedDuringChain)
+                bool onTrailer=effective>5&&DisplayedVehicle==CollectionVehicle.Aanhanger;
+                returnCase.SetActive(carrying||onTrailer);
+                if(carrying||onTrailer)
                 {
                     Transform wanted=carrying?customer:trailer;
                     // worldPositionStays is false, so the local offsets below apply relative to

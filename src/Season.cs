@@ -723,24 +723,24 @@ namespace EventRental
         {
             if (Day >= LastDay) return;
             // Seeded per day, so the same seed always produces the same requests.
-            var crowd = new Random(Seed + Day * 719);
+            var random = new Random(Seed + Day * 719);
             // Day 1 offers the first three events in order. Later days start at random and step by
             // 3. For example, a start of 6 gives events 6, 1 and 4.
-            int first = Day == 1 ? 0 : crowd.Next(Events.Length);
+            int first = Day == 1 ? 0 : random.Next(Events.Length);
             for (int offset = 0; offset < 3; ++offset)
             {
                 var index = (first + (Day == 1 ? offset : offset * 3)) % Events.Length;
                 var e = Events[index];
                 var kit = (int[])Kits[index].Clone();
-                int distance = Day == 1 && offset == 0 ? 12 : crowd.Next(8, 39);
-                int nights = Math.Min(Day == 1 && offset == 0 ? 1 : crowd.Next(1, 3), LastDay - Day);
+                int distance = Day == 1 && offset == 0 ? 12 : random.Next(8, 39);
+                int nights = Math.Min(Day == 1 && offset == 0 ? 1 : random.Next(1, 3), LastDay - Day);
                 // The fee uses the same per-piece rates as ProductionRates, plus 2 per km and 120
                 // per extra night. Kadeconcert on day 1 gives 110 + 174 + 45 + 24 = 353.
                 Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = e[0], Place = e[1], Client = e[2], Brief = e[3], Kit = kit, Distance = distance, Nights = nights, Fee = 110 + kit[0] * 87 + kit[1] * 45 + kit[2] * 80 + distance * 2 + (nights - 1) * 120, });
                 // From day 2 the second request is a rush job. Its deadline falls between 12:00
                 // and 14:00 in half-hour steps, and its premium grows by 10 every three days (day
                 // 7 gives 110).
-                if (offset == 1 && Day >= 2) { var j = Jobs[Jobs.Count - 1]; j.DeadlineMinute = 240 + crowd.Next(0, 5) * 30; j.RushPremium = 90 + 10 * (Day / 3); j.Fee += j.RushPremium; }
+                if (offset == 1 && Day >= 2) { var j = Jobs[Jobs.Count - 1]; j.DeadlineMinute = 240 + random.Next(0, 5) * 30; j.RushPremium = 90 + 10 * (Day / 3); j.Fee += j.RushPremium; }
             }
             if (Career && Day >= 7 && Day % 2 == 1) Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = "Haven Live", Client = "Stichting Haven Live", Place = "Dordrecht", Brief = "Twee podia aan het dok. Verzorg de opbouw, de show en de afbouw met je eigen ploeg.", Kit = new[] { 6, 6, 3 }, Fee = 2950, Distance = 32, Nights = 1 });
             // From day 10 a headliner is offered daily until one is held or returned.
@@ -1090,8 +1090,8 @@ namespace EventRental
             // The search stops at the last day, so the request may land there even when that day
             // is taken.
             int date = Day + 1; while (date < LastDay && Jobs.Any(j => !j.IsPickup && HoldsReservation(j) && date >= j.WorkDay && date <= ReservedThrough(j))) ++date;
-            var advanced = index == 0;
-            Jobs.Add(new Booking { Id = NextId++, Created = Day, ServiceDay = date, Specialty = index + 1, Nights = 1, Title = advanced ? "Verhalen aan de Werf" : "Filmavond onder de sterren", Place = advanced ? "Werftheater" : "Parkbioscoop", Client = advanced ? "Podium De Werf" : "Filmclub Buitenbeeld", Brief = advanced ? "De buurt heeft je getipt. Kun je onze verteller draadloos versterken en de lichtwissels doen in het werftheater?" : "De filmclub zoekt iemand voor beeld en geluid. Neem je projector mee, stel hem scherp en start de film na de aankondiging.", Kit = advanced ? new[] { 1, 1, 0 } : new[] { 2, 0, 0 }, Distance = advanced ? 9 : 18, Fee = advanced ? 355 : 505 });
+            var microphone = index == 0;
+            Jobs.Add(new Booking { Id = NextId++, Created = Day, ServiceDay = date, Specialty = index + 1, Nights = 1, Title = microphone ? "Verhalen aan de Werf" : "Filmavond onder de sterren", Place = microphone ? "Werftheater" : "Parkbioscoop", Client = microphone ? "Podium De Werf" : "Filmclub Buitenbeeld", Brief = microphone ? "De buurt heeft je getipt. Kun je onze verteller draadloos versterken en de lichtwissels doen in het werftheater?" : "De filmclub zoekt iemand voor beeld en geluid. Neem je projector mee, stel hem scherp en start de film na de aankondiging.", Kit = microphone ? new[] { 1, 1, 0 } : new[] { 2, 0, 0 }, Distance = microphone ? 9 : 18, Fee = microphone ? 355 : 505 });
             Log(Jobs[Jobs.Count - 1].Client + " vraagt een offerte voor " + Jobs[Jobs.Count - 1].Title + " op dag " + date + ".");
         }
     }
