@@ -141,7 +141,7 @@ namespace EventRental
             Nights + " " + (IsPickup ? (Nights == 1 ? "nacht" : "nachten")
                                      : (Nights == 1 ? "speeldag" : "speeldagen"));
         public int RequestedMinute => DeadlineMinute > 0 ? DeadlineMinute
-                                          : (IsPickup ? 600 : 300 + (Id % 5) * 45);
+                                          : (IsPickup ? Season.DayMinutes : 300 + (Id % 5) * 45);
         /// <summary>
         /// Event example: Id 7, Distance 20, 5 cases gives 390 - 30 - 30 = 330. A pickup with no
         /// deadline gets 554.

@@ -217,7 +217,7 @@ public sealed class Desk {
             int open = Game.Jobs.Count(j => j.Stage == Stage.Booked || j.Stage == Stage.Packed);
             // Expected income tomorrow: the fees of Away jobs whose Due is the next day.
             int due = Game.Jobs.Where(j => j.Stage == Stage.Away && j.Due == Game.Day + 1).Sum(j => j.Fee);
-            body = "Vaste lasten vandaag    " + Season.Money(Game.Overhead) + "\n" + (Game.Day == 14 ? "Na vandaag volgt de seizoensuitslag." : "Verwachte retourbetaling morgen    " + Season.Money(due)) + "\n\n" + (open > 0 ? open + " aangenomen boeking(en) staan nog in de loods. Afsluiten kost 6 reputatie per gemiste levering." : "Je leveringen zijn verwerkt. Openstaande aanvragen vervallen aan het einde van de dag.");
+            body = "Vaste lasten vandaag    " + Season.Money(Game.Overhead) + "\n" + (Game.Day == Season.LastDay ? "Na vandaag volgt de seizoensuitslag." : "Verwachte retourbetaling morgen    " + Season.Money(due)) + "\n\n" + (open > 0 ? open + " aangenomen boeking(en) staan nog in de loods. Afsluiten kost 6 reputatie per gemiste levering." : "Je leveringen zijn verwerkt. Openstaande aanvragen vervallen aan het einde van de dag.");
         } else if (reset) {
             body = "Je huidige seizoen maakt plaats voor een nieuwe campagne van veertien dagen met een verse planning.";
         } else {
@@ -228,7 +228,7 @@ public sealed class Desk {
         Button(night || reset ? "Terug" : "Bekijk het journaal", 385, 528, 215, 49, () => { modal = ""; if (!night && !reset) tab = 2; }, true, false);
         // Starting over takes two steps. The result dialog's button opens the "reset"
         // confirmation, and only that confirmation replaces Game.
-        Button(night ? (Game.Day == 14 ? "Seizoen afronden" : "Volgende dag") : "Nieuw seizoen", 614, 528, 279, 49, () => {
+        Button(night ? (Game.Day == Season.LastDay ? "Seizoen afronden" : "Volgende dag") : "Nieuw seizoen", 614, 528, 279, 49, () => {
             // Paging and selection restart after the day ends. Act(true) saves and shows the first
             // journal entry.
             if (night) { Game.EndDay(); page = logPage = selected = 0; modal = Game.Finished ? "result" : ""; Act(true); }

@@ -712,7 +712,7 @@ namespace EventRental
             Round(28, 56, track, 2, new(0.67f, 0.85f, 0.83f, 0.24f), 1);
             // The bar is full at 600 work minutes, the 08:00–18:00 day. At 300 minutes it is half
             // full.
-            Round(28, 56, Mathf.Max(2, track * Mathf.Clamp01(s.WorkMinutes / 600f)), 2, Gold, 1);
+            Round(28, 56, Mathf.Max(2, track * Mathf.Clamp01(s.WorkMinutes / Season.DayMinutes)), 2, Gold, 1);
             BoardMarker();
             PhoneKey(w - 64, 5);
 
@@ -746,7 +746,7 @@ namespace EventRental
                 bool vansOut = s.Trips >= s.Vans;
                 bool pickups = vansOut && s.HasPickupOffer;
                 hint = nextReturn != null ? "Retour " + nextReturn.Client + " · " + Season.ClockText(s.ReturnAppointment(nextReturn)) :
-                    s.Day == 14 ? "Laatste werkdag · sluiting om 18:00" : pickups ? "Afhaalboekingen op je telefoon" :
+                    s.Day == Season.LastDay ? "Laatste werkdag · sluiting om 18:00" : pickups ? "Afhaalboekingen op je telefoon" :
                     vansOut ? "Bussen onderweg · retour bij dagopening" : "Open Mail of Telefoon voor aanvragen";
                 Booking scheduled = s.Jobs.FirstOrDefault(j => j.Stage == Stage.Scheduled);
                 if (nextReturn == null && scheduled != null)
@@ -965,7 +965,7 @@ namespace EventRental
                 Booking next = s.NextReturn();
                 Text(s.ActiveProduction != null && s.ActiveProduction.Stage == Stage.Away ? "Je productie loopt door. Na het lossen kun je de factuur opstellen." :
                     next == null ? "Verwachte betaling morgen  " + Season.Money(expected) :
-                    s.Day == 14 ? "Sluit het seizoen af na de laatste retourcontrole." :
+                    s.Day == Season.LastDay ? "Sluit het seizoen af na de laatste retourcontrole." :
                     "Openstaande balieretouren gaan mee naar morgen. Het materieel blijft gereserveerd.", l + 9, top + 236, inner - 18, 68, 16, Mint);
                 Button("Bevestigen", l, bottom, inner, 42, g.NextDay, true, true);
                 return;

@@ -646,7 +646,7 @@ namespace EventRental
             State.EnterGarageCareer();
             // The working day runs from 0 to 600 minutes. A NaN or out-of-range value from a save
             // restarts the day's clock at 0.
-            if (float.IsNaN(State.WorkMinutes) || State.WorkMinutes < 0f || State.WorkMinutes > 600f) State.WorkMinutes = 0f;
+            if (float.IsNaN(State.WorkMinutes) || State.WorkMinutes < 0f || State.WorkMinutes > Season.DayMinutes) State.WorkMinutes = 0f;
             // A carried case is restored only when it belongs to the same order and that order is
             // still Booked. Otherwise the player starts empty-handed.
             if (Order != null && Order.Stage == Stage.Booked && Order.Id == State.CarriedForBooking
@@ -682,7 +682,7 @@ namespace EventRental
                 // A save of another version, a day outside 1–14, missing lists, or stock and
                 // broken arrays not sized for the three item kinds all count as no save. Nothing
                 // is repaired.
-                return value == null || value.Version != 1 || value.Day < 1 || value.Day > 14
+                return value == null || value.Version != 1 || value.Day < 1 || value.Day > Season.LastDay
                     || value.Jobs == null || value.Journal == null || value.Stock == null || value.Stock.Length != 3
                     || value.Broken == null || value.Broken.Length != 3 ? null : value;
             }
@@ -966,7 +966,7 @@ namespace EventRental
             State.EndDay();
             // If day 14 has ended but the season is not finished, the player stays on the street
             // instead of starting a new morning.
-            if (!State.Finished && State.Day == 14 && State.WorkMinutes >= 600f)
+            if (!State.Finished && State.Day == Season.LastDay && State.WorkMinutes >= Season.DayMinutes)
             {
                 Show(ShiftPanel.Street);
                 Save();
@@ -1053,7 +1053,7 @@ namespace EventRental
             lastLightMinute = State.WorkMinutes;
             // t runs from 0 to 1 over the 600-minute day. Daylight peaks at minute 300, with pitch
             // 55°, yaw -18° and intensity 1.13.
-            float t = State.WorkMinutes / 600f;
+            float t = State.WorkMinutes / Season.DayMinutes;
             float day = Mathf.Sin(t * Mathf.PI);
             var sun = RenderSettings.sun;
             sun.transform.rotation = Quaternion.Euler(34f + day * 21f, -40f + t * 44f, 0f);

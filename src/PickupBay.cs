@@ -108,7 +108,7 @@ namespace EventRental
             if(Visitor==null)return;
             float remainingMinutes=(Returning?returnMinute:Visitor.PickupMinute)-minute;
             // 21 story minutes are a short arrival animation on the game's fast clock.
-            arrivalUntil=Mathf.Max(0,arrivalUntil-dt*600/240);
+            arrivalUntil=Mathf.Max(0,arrivalUntil-dt*Season.DayMinutes/Season.RealSecondsPerDay);
             // Taking the larger value keeps a visitor due now from arriving before the animation
             // ends. A pending inspection puts the visitor at the counter at once.
             float effective=Returning&&awaitingInspection?0:Mathf.Max(remainingMinutes,arrivalUntil);

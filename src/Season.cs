@@ -736,7 +736,7 @@ namespace EventRental
                 int nights = Math.Min(Day == 1 && offset == 0 ? 1 : random.Next(1, 3), LastDay - Day);
                 // The fee uses the same per-piece rates as ProductionRates, plus 2 per km and 120
                 // per extra night. Kadeconcert on day 1 gives 110 + 174 + 45 + 24 = 353.
-                Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = e[0], Place = e[1], Client = e[2], Brief = e[3], Kit = kit, Distance = distance, Nights = nights, Fee = 110 + kit[0] * 87 + kit[1] * 45 + kit[2] * 80 + distance * 2 + (nights - 1) * 120, });
+                Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = e[0], Place = e[1], Client = e[2], Brief = e[3], Kit = kit, Distance = distance, Nights = nights, Fee = 110 + kit[0] * ProductionRates[0] + kit[1] * ProductionRates[1] + kit[2] * ProductionRates[2] + distance * 2 + (nights - 1) * 120, });
                 // From day 2 the second request is a rush job. Its deadline falls between 12:00
                 // and 14:00 in half-hour steps, and its premium grows by 10 every three days (day
                 // 7 gives 110).
@@ -769,7 +769,7 @@ namespace EventRental
             int nights = Math.Min(business ? 2 : 1, LastDay - Day);
             // Counter fee = 65 + per-piece collection rates, plus 40 for businesses. A private car
             // load {1, 1, 0} costs 180.
-            Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = (business ? office : house)[offset], Client = (business ? companies : names)[offset], Place = "Afhaalbalie", IsPickup = true, IsBusiness = business, Vehicle = vehicle, LeadMinutes = business ? 45 : 30, Kit = loads, Nights = nights, Fee = 65 + loads[0] * 80 + loads[1] * 35 + loads[2] * 65 + (business ? 40 : 0), Brief = business ? "We halen de set zelf op voor ons evenement. Kun je de huur op factuur zetten en de borg apart vermelden?" : "Ik haal de spullen zelf op voor mijn feest. Wat kost de huur en hoeveel borg moet ik meenemen?" });
+            Jobs.Add(new Booking { Id = NextId++, Created = Day, Title = (business ? office : house)[offset], Client = (business ? companies : names)[offset], Place = "Afhaalbalie", IsPickup = true, IsBusiness = business, Vehicle = vehicle, LeadMinutes = business ? 45 : 30, Kit = loads, Nights = nights, Fee = 65 + loads[0] * CollectionRates[0] + loads[1] * CollectionRates[1] + loads[2] * CollectionRates[2] + (business ? 40 : 0), Brief = business ? "We halen de set zelf op voor ons evenement. Kun je de huur op factuur zetten en de borg apart vermelden?" : "Ik haal de spullen zelf op voor mijn feest. Wat kost de huur en hoeveel borg moet ik meenemen?" });
         }
 
         public Booking NextDeparture => Jobs.Where(j => !j.IsPickup && (j.Stage == Stage.Scheduled || j.Stage == Stage.Booked || j.Stage == Stage.Packed)).OrderBy(j => j.WorkDay).ThenBy(j => j.PlannedMinute).FirstOrDefault();

@@ -36,7 +36,7 @@ namespace EventRental
                 using(var reader=System.Xml.XmlReader.Create(stream,settings)){var s=(Season)xml.Deserialize(reader);
                 // Version 1, day 1 to 14, three-slot arrays, and every job kit with at least one
                 // item and none negative. Anything else counts as no save.
-                if(s.Version!=1||s.Day<1||s.Day>14||s.Stock==null||s.Stock.Length!=3
+                if(s.Version!=1||s.Day<1||s.Day>Season.LastDay||s.Stock==null||s.Stock.Length!=3
                    ||s.Broken==null||s.Broken.Length!=3||s.Jobs==null||s.Journal==null
                    ||s.Jobs.Exists(j=>j==null||j.Kit==null||j.Kit.Length!=3||
                        !Array.Exists(j.Kit,q=>q>0)||
