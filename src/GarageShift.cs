@@ -417,10 +417,10 @@ namespace EventRental
                       : "Je kunt Noor terugbellen via Telefoon.");
         }
 
-        public UnityEngine.Transform ShelfPoint(int kind)
+        public Transform ShelfPoint(int kind)
         {
-            // beyond the starting wall: three long shelf sections. Everything short of
-            // that (or a part between) still parks against that kind's original peg.
+            // Without the warehouse, or without all nine long shelf sections, each kind keeps its
+            // original shelf stop.
             if (!State.HasWarehouse || longShelves == null || longShelves.Length < 9)
                 return stops[kind + 1];
             // With the warehouse, each kind has three shelf sections, and section kind*3 is its
@@ -455,10 +455,9 @@ namespace EventRental
             int item = (int)Near - 2;
             if (State.HandItem > 0)
                 return item == State.HandItem - 1 ? "Terugzetten in rek" : "";
-            var blocking = Order;
             // Taking a loose item is only offered with no active production and no order in
             // progress. A kind with nothing free offers a look at the rack instead.
-            return item >= 0 && item < 3 && State.ActiveProduction == null && blocking == null
+            return item >= 0 && item < 3 && State.ActiveProduction == null && Order == null
                 ? State.Free(item) <= 0 ? "Rek bekijken" : Season.Items[item] + " meenemen"
                 : null;
         }
